@@ -21,15 +21,16 @@ string clanBanner = "1.40.40.1528.1528.764.764.1.0.0.133.116.116.400.400.764.764
 
 void Spawn(string culture, int level, bool hero, string banner, params (EquipmentIndex Slot, ItemObject Item)[] weapons)
 {
+    var clan = new Banner(banner);
     var agent = new Agent { IsHuman = true, IsHero = hero, Character = new BasicCharacterObject { Culture = new MBObjectBase { StringId = culture }, Level = level } };
     foreach (var (slot, item) in weapons)
     {
-        var weapon = new MissionWeapon(item, null, new Banner(banner));
+        var weapon = new MissionWeapon(item, null, clan);
         agent.EquipWeaponWithNewEntity(slot, ref weapon);
     }
     foreach (MissionBehaviour behaviour in mission.MissionBehaviours)
     {
-        behaviour.OnAgentBuild(agent, new Banner(banner));
+        behaviour.OnAgentBuild(agent, clan);
     }
     Console.WriteLine($"{culture} level {level}{(hero ? " hero" : "")}:");
     foreach (var (slot, item) in weapons)
