@@ -78,8 +78,8 @@ namespace SimpleShieldPatterns
 
             // Banners with fewer than two layers are skipped, because both BannerDataList[0] and
             // [1] are read for colours.
-            if (agent.IsHuman && inBanner != null && inBanner.BannerDataList.Count > 1 && ((IsShield(agent.Equipment[EquipmentIndex.WeaponItemBeginSlot])
-                || IsShield(agent.Equipment[EquipmentIndex.Weapon1]) || IsShield(agent.Equipment[EquipmentIndex.Weapon2]))
+            if (agent.IsHuman && inBanner != null && inBanner.BannerDataList.Count > 1 && (IsShield(agent.Equipment[EquipmentIndex.WeaponItemBeginSlot])
+                || IsShield(agent.Equipment[EquipmentIndex.Weapon1]) || IsShield(agent.Equipment[EquipmentIndex.Weapon2])
                 || IsShield(agent.Equipment[EquipmentIndex.Weapon3])))
             {
                 if (rules.TryGetValue(agent.Character.Culture.StringId, out Rule rule) && !rule.Patterns.IsEmpty())
@@ -132,7 +132,7 @@ namespace SimpleShieldPatterns
         {
             // Item is read only once CurrentUsageItem is non-null, so empty slots are not treated
             // as shields.
-            return (weapon.CurrentUsageItem != null && weapon.Item.ItemType == ItemObject.ItemTypeEnum.Shield);
+            return weapon.CurrentUsageItem != null && weapon.Item.ItemType == ItemObject.ItemTypeEnum.Shield;
         }
 
         // Checks whether the given agent's weapon in the given slot is a shield, and re-equips it with the given banner.
