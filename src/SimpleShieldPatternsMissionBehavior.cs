@@ -160,9 +160,8 @@ namespace SimpleShieldPatterns
             try
             {
                 // Retrieves mod settings
-                string path;
                 // Settings are read from ModuleData two directories above the assembly's folder.
-                path = Path.Combine(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "..", "..")), "ModuleData", "SSPSettings.xml");
+                string path = Path.Combine(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "..", "..")), "ModuleData", "SSPSettings.xml");
 
                 XmlSerializer deserializer = new XmlSerializer(typeof(SSPSettings));
                 using (StreamReader reader = new StreamReader(path))
@@ -170,10 +169,9 @@ namespace SimpleShieldPatterns
                     settings = (SSPSettings)deserializer.Deserialize(reader);
                 }
 
-                SimpleShieldPatternsMissionBehavior missionBehavior = new SimpleShieldPatternsMissionBehavior(settings);
                 // The behaviour is only added if the settings were read; on any failure the
                 // mission runs without it.
-                mission.AddMissionBehaviour(missionBehavior);
+                mission.AddMissionBehaviour(new SimpleShieldPatternsMissionBehavior(settings));
             }
             catch (Exception)
             {
