@@ -39,9 +39,10 @@ public class ShieldPatternTests
             var weapon = new MissionWeapon(item ?? Shield, null, null);
             agent.EquipWeaponWithNewEntity(slot, ref weapon);
         }
+        var clan = new Banner(banner);
         foreach (MissionBehaviour behaviour in mission.MissionBehaviours)
         {
-            behaviour.OnAgentBuild(agent, new Banner(banner));
+            behaviour.OnAgentBuild(agent, clan);
         }
         return agent;
     }
